@@ -134,7 +134,7 @@ namespace InfoMHost
         public static object CallGetProperty(object obj, string propName)
         {
             Type rType = obj.GetType();
-            return rType.InvokeMember(propName, BindingFlags.GetProperty | BindingFlags.Instance,
+            return rType.InvokeMember(propName, BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public,
                                       null, obj, null);
         }
 
