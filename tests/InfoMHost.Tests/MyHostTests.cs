@@ -109,19 +109,16 @@ namespace InfoMHost.Tests
         }
 
         [Fact]
-        public void FireEvent_DataDOM_FieldChangeBubblesToGroupHandler()
+        public void FireEvent_DataDOM_SiteIsTheHandlersNode()
         {
+            MyHost host = Load( "SampleForm.dll" );
             object site;
-            Assert.True( FireData( Load( "SampleForm.dll" ), "OnAfterChange", "/my:myFields/my:group1/my:field1", "/myFields/group1/field1", out site ) );
+            // a field's change bubbles up to its group's handler
+            Assert.True( FireData( host, "OnAfterChange", "/my:myFields/my:group1/my:field1", "/myFields/group1/field1", out site ) );
             Assert.Equal( "my:group1", ( (XmlNode)site ).Name );
             Assert.Contains( "SampleForm: group1_OnAfterChange(data)", _out.ToString() );
-        }
-
-        [Fact]
-        public void FireEvent_DataDOM_DocumentChange_FindsHandlerNodeBelowRelatedNode()
-        {
-            object site;
-            Assert.True( FireData( Load( "SampleForm.dll" ), "OnAfterChange", "/", "", out site ) );
+            // a change of the whole document: the handler's node is searched below the related node
+            Assert.True( FireData( host, "OnAfterChange", "/", "", out site ) );
             Assert.Equal( "my:group1", ( (XmlNode)site ).Name );
         }
 
