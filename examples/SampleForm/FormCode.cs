@@ -7,12 +7,10 @@ namespace SampleForm
     [InfoPathNamespace( "xmlns:my=\"http://schemas.microsoft.com/office/infopath/2003/myXSD/2026-01-01\"" )]
     public class FormCode
     {
-        private object thisApplication;
         private object thisXDocument;
 
         public void _Startup(object app, object doc)
         {
-            thisApplication = app;
             thisXDocument = doc;
             Console.WriteLine( "SampleForm: _Startup(" + app.GetType().Name + ", " + doc.GetType().Name + ")" );
         }
