@@ -40,6 +40,8 @@ namespace InfoMHost
         public bool FireEvent(string evtSource, string evtType, string matchPath, object evtParam, object relatedNode)
         {
             LogHelper.WRITE_RELEASE_ITER_LOG("FireEvent", "Entry: " + evtSource + " - " + evtType);
+            if ( _infoModule == null )
+                return false;
 
             if ( evtSource == "XDocument" )
             {
@@ -242,7 +244,8 @@ namespace InfoMHost
         [DispId( 4098 )]
         public void DisposeObject()
         {
-            ReflectionHelper.CallFunc( _infoModule, "_Shutdown", null );
+            if ( _infoModule != null )
+                ReflectionHelper.CallFunc( _infoModule, "_Shutdown", null );
         }
 
         [DispId( 4099 )]

@@ -29,6 +29,7 @@ namespace InfoMHost
                         foreach ( PropertyInfo aProp in propList )
                         {
                             if ( aProp.Name == attrMemberName &&
+                                 aProp.GetValue( customAttr, null ) != null &&
                                  aProp.GetValue( customAttr, null ).ToString() == attrMemberValue )
                                 return aMethod;
                         }
@@ -93,7 +94,6 @@ namespace InfoMHost
                                      value.ToString() == checkValue ) // 전달값과 같으면
                                 {
                                     found = true; // 찾음. (속성속성명으로 셋패됨)
-                                    rMethod = aMethod;
                                     break;
                                 }
                             } // 속성들
@@ -101,6 +101,8 @@ namespace InfoMHost
                             if (!found)
                                 break;
                         }
+                        if (found)
+                            rMethod = aMethod;
                         break;
                     }
 

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace InfoMHost.Tests
 {
-    // Form code of the tests' own: its OnLoad handler throws.
+    // Form code of the tests' own: its OnLoad handler throws; the handler before it leaves EventType unset.
     [InfoPathNamespace( "xmlns:my=\"urn:tests\"" )]
     public class FailingForm
     {
@@ -26,6 +26,11 @@ namespace InfoMHost.Tests
         }
 
         public void _Shutdown()
+        {
+        }
+
+        [InfoPathEventHandler( MatchPath = "btnFail" )]
+        public void btnFail_OnClick(object e)
         {
         }
 
@@ -85,7 +90,10 @@ namespace InfoMHost.Tests
         [Fact]
         public void LoadTarget_AssemblyWithoutFormClass_LeavesNoFormCode()
         {
-            Assert.Null( Load( "InfoMHost.dll" ).GetExtensionObject() );
+            MyHost host = Load( "InfoMHost.dll" );
+            Assert.Null( host.GetExtensionObject() );
+            Assert.False( host.FireEvent( "XDocument", "OnLoad", null, new HostEvent( "e" ), null ) );
+            host.DisposeObject();
         }
 
         [Fact]
@@ -129,6 +137,7 @@ namespace InfoMHost.Tests
             object site;
             Assert.False( host.FireEvent( "XDocument", "OnSwitchView", null, new HostEvent( "e" ), null ) );
             Assert.False( host.FireEvent( "Button", "OnClick", "btnUnknown", new HostEvent( "e" ), null ) );
+            Assert.False( host.FireEvent( "Button", "OnAfterChange", "btnSubmit", new HostEvent( "e" ), null ) );
             Assert.False( FireData( host, "OnBeforeChange", "/my:myFields/my:group1/my:field1", "/myFields/group1/field1", out site ) );
             Assert.False( FireData( host, "OnAfterChange", "/my:myFields/my:field2", "/myFields/field2", out site ) );
             Assert.Null( site );
