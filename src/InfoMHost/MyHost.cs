@@ -160,8 +160,8 @@ namespace InfoMHost
                                                     new System.Text.RegularExpressions.MatchEvaluator(
                                                         this.RegExpReplaceEmpty ) );
                         matchPathWithoutNS = matchPathWithoutNS.Trim( new char[] { '/' } );
-                        string checkNameTrimmed = checkValue.Trim( new char[] { '/' } );
-                        found = GenerateEvent( checkNameTrimmed, matchPathWithoutNS, tempValue, ctx );
+                        string checkValueTrimmed = checkValue.Trim( new char[] { '/' } );
+                        found = GenerateEvent( checkValueTrimmed, matchPathWithoutNS, tempValue, ctx );
                     }
                     else
                     if ( aProp.Name == checkName &&	// 요청 속성명과 같고
