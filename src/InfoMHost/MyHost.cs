@@ -107,7 +107,7 @@ namespace InfoMHost
                 objContext.MemberValues = new string[] { matchPath, evtType };
                 objContext.EventParam = evtParam;
                 objContext.RelatedNode = relatedNode;
-                objContext.ReplaceFileReg = new System.Text.RegularExpressions.Regex( "([a-z]|[A-Z]|[0-9])*:",
+                objContext.ReplaceNSReg = new System.Text.RegularExpressions.Regex( "([a-z]|[A-Z]|[0-9])*:",
                                                                                         System.Text.RegularExpressions.RegexOptions.Compiled |
                                                                                         System.Text.RegularExpressions.RegexOptions.IgnoreCase );
 
@@ -156,7 +156,7 @@ namespace InfoMHost
                     if ( aProp.Name == "MatchPath" && checkName == "MatchPath" )
                     {
                         string tempValue = value.ToString();
-                        string matchPathWithoutNS = ctx.ReplaceFileReg.Replace( tempValue,
+                        string matchPathWithoutNS = ctx.ReplaceNSReg.Replace( tempValue,
                                                     new System.Text.RegularExpressions.MatchEvaluator(
                                                         this.RegExpReplaceEmpty ) );
                         matchPathWithoutNS = matchPathWithoutNS.Trim( new char[] { '/' } );

@@ -9,7 +9,7 @@ namespace InfoMHost
         public string[] MemberValues;
         public object EventParam;
         public object RelatedNode;
-        public System.Text.RegularExpressions.Regex ReplaceFileReg;
+        public System.Text.RegularExpressions.Regex ReplaceNSReg;
 
         public DataDOMParamContext()
         {
