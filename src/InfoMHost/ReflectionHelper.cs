@@ -140,10 +140,10 @@ namespace InfoMHost
                                       null, obj, null);
         }
 
-        public static object CallGetField(object obj, string propName)
+        public static object CallGetField(object obj, string fieldName)
         {
             Type rType = obj.GetType();
-            return rType.InvokeMember(propName, BindingFlags.Instance | BindingFlags.NonPublic |
+            return rType.InvokeMember(fieldName, BindingFlags.Instance | BindingFlags.NonPublic |
                                                 BindingFlags.GetField | BindingFlags.FlattenHierarchy,
                                       null, obj, null);
         }
