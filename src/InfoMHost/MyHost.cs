@@ -279,8 +279,6 @@ namespace InfoMHost
                 return;
             }
 
-            Evidence assemblyEvidence = new Evidence();
-
             try
             {
                 LogHelper.WRITE_RELEASE_ITER_LOG("LoadTarget", "CreateInstanceFromAndUnwrap - before");
